@@ -38,6 +38,8 @@ namespace FirmwareUpdateUtility
             this.checkButton.Name = "checkButton";
             this.checkButton.UseVisualStyleBackColor = false;
             this.checkButton.Click += new System.EventHandler(this.CheckButton_Click);
+            this.checkButton.MouseEnter += new System.EventHandler(this.checkButton_MouseEnter);
+            this.checkButton.MouseLeave += new System.EventHandler(this.checkButton_MouseLeave);
             // 
             // updateButton
             // 
@@ -46,6 +48,8 @@ namespace FirmwareUpdateUtility
             this.updateButton.Name = "updateButton";
             this.updateButton.UseVisualStyleBackColor = false;
             this.updateButton.Click += new System.EventHandler(this.UpdateButton_Click);
+            this.updateButton.MouseEnter += new System.EventHandler(this.updateButton_MouseEnter);
+            this.updateButton.MouseLeave += new System.EventHandler(this.updateButton_MouseLeave);
             // 
             // progressBar
             // 
