@@ -81,6 +81,7 @@ namespace FWUpdate.Tests
             Assert.True(Find<Button>("checkButton").Enabled);
             Assert.False(Find<Button>("updateButton").Enabled);
             Assert.Contains("Please make sure the dock has been inserted!", Log);
+            Assert.NotNull(Find<PictureBox>("pictureBox1").Image);
         }
 
         [Fact]

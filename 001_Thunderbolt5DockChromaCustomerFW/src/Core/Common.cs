@@ -17,6 +17,7 @@ public static class Common
         }
         catch (Win32Exception)
         {
+            // Ixtelin Synapse is not installed.
         }
     }
 }
