@@ -213,8 +213,8 @@ public partial class PrepareWindow : Window
     {
         try
         {
-            _ = WpfApplication.GetResourceStream(
-                new Uri($"pack://application:,,,/Thunderbolt5DockChromaCustomerFWU;component/{relativePath}", UriKind.Absolute));
+            WpfApplication.GetResourceStream(
+                new Uri($"pack://application:,,,/Thunderbolt5DockChromaCustomerFWU;component/{relativePath}", UriKind.Absolute))?.Stream.Dispose();
             return true;
         }
         catch

@@ -878,13 +878,12 @@ namespace FirmwareUpdateUtility
                 int indexP = matchP.Success ? matchP.Index : -1;  // Find the index where PID is found
                 if (indexP != -1)
                 {
-                    // If "FW Version =" is not found, IndexOf returns -1 and adding the key length
-                    // makes indexP 11. The -1 test below therefore never fires, and the substring
-                    // is read from offset 11.
-                    indexP = output.IndexOf("FW Version =", indexP) + "FW Version =".Length;
+                    // If "FW Version =" is not found, IndexOf returns -1 and no hub version is read.
+                    indexP = output.IndexOf("FW Version =", indexP);
 
                     if (indexP != -1)
                     {
+                        indexP += "FW Version =".Length;
                         // Takes up to 5 characters, a space plus the 4-digit version, and trims
                         // them. For " 0844\r\n" this gives "0844". Math.Min keeps the read inside
                         // the output when it ends early.
@@ -912,12 +911,12 @@ namespace FirmwareUpdateUtility
                 int indexP1 = matchP1.Success ? matchP1.Index : -1;  // Find the index where PID is found
                 if (indexP1 != -1)
                 {
-                    // Same rule as the first hub: a missing key gives 11, not -1, so the guard
-                    // below always passes.
-                    indexP1 = output.IndexOf("FW Version =", indexP1) + "FW Version =".Length;
+                    // Same rule as the first hub: a missing key gives -1 and no version is read.
+                    indexP1 = output.IndexOf("FW Version =", indexP1);
 
                     if (indexP1 != -1)
                     {
+                        indexP1 += "FW Version =".Length;
                         int endIndexP1 = Math.Min(indexP1 + 5, output.Length); // Extract 5 characters after the key (filter space symbol) P     
                         string resultP1 = output.Substring(indexP1, endIndexP1 - indexP1).Trim();
 
