@@ -76,13 +76,13 @@ public partial class PrepareWindow : Window
 
             // Copy is redrawn only when the bundle actually changes a product name, avoiding a
             // redundant refresh.
-            var strapChanged = false;
+            var productNameChanged = false;
             if (!string.IsNullOrWhiteSpace(_firmwareBundle.ProductName)
                 && !string.Equals(Strings.ProductNameOverride, _firmwareBundle.ProductName, StringComparison.Ordinal))
             {
                 _settings.ProductNameOverride = _firmwareBundle.ProductName;
                 Strings.ProductNameOverride = _firmwareBundle.ProductName;
-                strapChanged = true;
+                productNameChanged = true;
             }
 
             if (!string.IsNullOrWhiteSpace(_firmwareBundle.ChineseProductName)
@@ -90,10 +90,10 @@ public partial class PrepareWindow : Window
             {
                 _settings.ChineseProductNameOverride = _firmwareBundle.ChineseProductName;
                 Strings.ChineseProductNameOverride = _firmwareBundle.ChineseProductName;
-                strapChanged = true;
+                productNameChanged = true;
             }
 
-            if (strapChanged)
+            if (productNameChanged)
             {
                 ApplyLocalizedCopy(includeStepArt: false);
             }
