@@ -1051,7 +1051,6 @@ namespace FirmwareUpdateUtility
                     Application.Exit();
                 }
             }
-            string timestamp = DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             DebugLog += FileLog;
             // Both logs are cleared so the next run starts empty; the earlier append to DebugLog
             // is discarded.
